@@ -15,9 +15,9 @@ public class teleportingEsotericallyModule : EverestModule {
     private const string TOP_FOLDER = "ModFiles";
     private const string MOD_FOLDER = "lanlanor_teleportingEsoterically";
     /// <summary>
-    /// Set to true by the debug endpoint below; it already starts out true.
+    /// Set to true by the debug endpoint below.
     /// </summary>
-    public static bool LOENN_IS_OPEN = true;
+    public static bool LOENN_IS_OPEN = false;
 
     public static teleportingEsotericallyModule Instance { get; private set; }
 
