@@ -70,6 +70,7 @@ public class ModuleTests {
         File.WriteAllText(file, "<M><Map SID='one' card='c1' cardtop='t1'/><Map SID='one' card='c2'/><Map SID='two' card='c3'/></M>");
         Everest.Content.Files["Graphics/lanlanor/esoterica/MapSignatures"] = file;
         Assert.Equal("draw c1|draw t1|", Output(new OuiChapterPanel("one", true).Render));
+        new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
         Assert.Equal("draw c3|draw |", Output(new OuiChapterPanel("two", true).Render));
         Assert.Equal(Defaults, Output(new OuiChapterPanel("one", false).Render));
         module.Unload();

@@ -91,7 +91,7 @@ public class teleportingEsotericallyModule : EverestModule {
         // from content on every call.
         if (!self.DisplayedStats.Modes[(int)self.Area.Mode].Completed) return mtexture;
         XmlDocument xml = new();
-        xml.Load(Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream);
+        using (var s = Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream) xml.Load(s);
         foreach (XmlElement map in xml.SelectNodes("//Map")) {
             string SID = map.GetAttribute("SID");
             // The first Map element whose SID matches wins. A matching element without a card
@@ -106,7 +106,7 @@ public class teleportingEsotericallyModule : EverestModule {
     private static string ChangeTopTexture(string mtexture, OuiChapterPanel self) {
         if (!self.DisplayedStats.Modes[(int)self.Area.Mode].Completed) return mtexture;
         XmlDocument xml = new();
-        xml.Load(Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream);
+        using (var s = Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream) xml.Load(s);
         foreach (XmlElement map in xml.SelectNodes("//Map")) {
             string SID = map.GetAttribute("SID");
             if (AreaData.Get(self.Area).SID != SID) continue;
