@@ -55,7 +55,6 @@ public class teleportingEsotericallyModule : EverestModule {
     public override void Load() {
         On.Celeste.Session.SetFlag += RoomClearSession_SetFlag;
         IL.Celeste.OuiChapterPanel.Render += IL_Render;
-        // The list is only appended here, so each Load adds the endpoint again.
         RCEndPoints.Add(new RCEndPoint {
             Path = "/teleportingEsoterically/LoennIsOpen",
             Name = "Loenn is Open",
@@ -117,10 +116,12 @@ public class teleportingEsotericallyModule : EverestModule {
     }
 
     /// <summary>
-    /// Removes both hooks; the debug endpoint stays registered.
+    /// Removes both hooks and the debug endpoint.
     /// </summary>
     public override void Unload() {
         On.Celeste.Session.SetFlag -= RoomClearSession_SetFlag;
         IL.Celeste.OuiChapterPanel.Render -= IL_Render;
+        foreach (var p in RCEndPoints) Everest.DebugRC.EndPoints.Remove(p);
+        RCEndPoints.Clear();
     }
 }
