@@ -68,20 +68,20 @@ public class teleportingEsotericallyModule : EverestModule {
         foreach (var p in RCEndPoints) Everest.DebugRC.EndPoints.Add(p);
     }
 
-    public static void IL_Render(MonoMod.Cil.ILContext il) {
+    public static void IL_Render(ILContext il) {
         var c = new ILCursor(il);
         // Each match leaves the path string on the stack; the panel is pushed after it, so the
         // delegate receives (path, panel) and returns the path that is actually used.
         while (c.TryGotoNext(MoveType.After, x => x.MatchLdstr("areaselect/card"))) {
             c.Emit(OpCodes.Ldarg_0); //Get OuiChapterPanel
-            c.EmitDelegate((Func<string, OuiChapterPanel, string>)ChangeTexture);
+            c.EmitDelegate(ChangeTexture);
         }
         // Rewinds so the second search scans the whole method again, independent of where the
         // first loop stopped.
         c.Index = 0;
         while (c.TryGotoNext(MoveType.After, x => x.MatchLdstr("areaselect/cardtop"))) {
             c.Emit(OpCodes.Ldarg_0); //Get OuiChapterPanel
-            c.EmitDelegate((Func<string, OuiChapterPanel, string>)ChangeTopTexture);
+            c.EmitDelegate(ChangeTopTexture);
         }
     }
 
