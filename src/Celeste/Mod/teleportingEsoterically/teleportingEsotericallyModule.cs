@@ -92,10 +92,9 @@ public class teleportingEsotericallyModule : EverestModule {
         XmlDocument xml = new();
         using (var s = Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream) xml.Load(s);
         foreach (XmlElement map in xml.SelectNodes("//Map")) {
-            string SID = map.GetAttribute("SID");
             // The first Map element whose SID matches wins. A matching element without a card
             // attribute yields an empty path, not the default.
-            if (AreaData.Get(self.Area).SID != SID) continue;
+            if (AreaData.Get(self.Area).SID != map.GetAttribute("SID")) continue;
             return map.GetAttribute("card");
         }
 
@@ -107,8 +106,7 @@ public class teleportingEsotericallyModule : EverestModule {
         XmlDocument xml = new();
         using (var s = Everest.Content.Get("Graphics/lanlanor/esoterica/MapSignatures").Stream) xml.Load(s);
         foreach (XmlElement map in xml.SelectNodes("//Map")) {
-            string SID = map.GetAttribute("SID");
-            if (AreaData.Get(self.Area).SID != SID) continue;
+            if (AreaData.Get(self.Area).SID != map.GetAttribute("SID")) continue;
             return map.GetAttribute("cardtop");
         }
 
